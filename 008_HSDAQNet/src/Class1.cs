@@ -408,7 +408,7 @@ namespace HSDAQNet
         /// </summary>
         [DllImport(nativedllname, EntryPoint = "HS_GetSyncInBuffer", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall, BestFitMapping = false, ThrowOnUnmappableChar = true)]
         public static extern uint HS_GetSyncInBuffer(IntPtr hobj, IntPtr packetheader, [MarshalAs(UnmanagedType.LPArray)] IntPtr[] wfAIBuffer,
-            [MarshalAs(UnmanagedType.LPArray)] IntPtr bDIBuffer, [MarshalAs(UnmanagedType.LPArray)] IntPtr bDOBuffer, [MarshalAs(UnmanagedType.LPArray)] IntPtr[] pDICNTbuffer,
+            IntPtr bDIBuffer, IntPtr bDOBuffer, [MarshalAs(UnmanagedType.LPArray)] IntPtr[] pDICNTbuffer,
             [MarshalAs(UnmanagedType.LPArray)] IntPtr[] pCNTbuffer, [MarshalAs(UnmanagedType.LPArray)] IntPtr[] pUDbuffer1, [MarshalAs(UnmanagedType.LPArray)] IntPtr[] pUDbuffer2,
             uint dwFrameDataNumber);
 
