@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
 using System.Reflection;
@@ -70,25 +71,30 @@ namespace HSDAQNet
             RuntimeHelpers.RunClassConstructor(typeof(HSIO).TypeHandle);
         }
 
-        public static string GetSDKVersion()
+        /// <summary>
+        /// Hands the driver a text buffer to fill, and picks the text as ErrHandling.GetErrorMessage
+        /// does.
+        /// </summary>
+        private static string ReadText(Action<StringBuilder> fill)
         {
             StringBuilder lpBuffer = new StringBuilder(512);
-            GetSDKVersionNative(lpBuffer);
+            fill(lpBuffer);
             return lpBuffer.ToString().Split('\0')[0];
+        }
+
+        public static string GetSDKVersion()
+        {
+            return ReadText(lpBuffer => GetSDKVersionNative(lpBuffer));
         }
 
         public static string GetFirmwareVersion(nint hobj)
         {
-            StringBuilder lpBuffer = new StringBuilder(512);
-            GetFirmwareVersionNative(hobj, lpBuffer);
-            return lpBuffer.ToString().Split('\0')[0];
+            return ReadText(lpBuffer => GetFirmwareVersionNative(hobj, lpBuffer));
         }
 
         public static string HS_GetModelName(nint hobj)
         {
-            StringBuilder lpBuffer = new StringBuilder(512);
-            GetModelNameNative(hobj, lpBuffer);
-            return lpBuffer.ToString().Split('\0')[0];
+            return ReadText(lpBuffer => GetModelNameNative(hobj, lpBuffer));
         }
 
         /// <summary>
