@@ -38,6 +38,9 @@ namespace HSDAQNet.Tests
             using var terminal = new Terminal("005_ET7H24Encoder");
             terminal.EnterIp("127.0.0.5");
             terminal.WaitFor("Q) Quit");
+            terminal.Send("2");
+            terminal.WaitFor("[8] 60  KHz");
+            terminal.Send("\n");
             terminal.Send("1");
             terminal.WaitFor("[2] A/B Phase");
             terminal.Send("2\n");

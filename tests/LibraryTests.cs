@@ -56,6 +56,9 @@ namespace HSDAQNet.Tests
             ErrHandling.SetLastError(4);
             Assert.Equal(4u, ErrHandling.GetLastError());
             Assert.Equal("buffer overrun", ErrHandling.GetErrorMessage(ErrHandling.GetLastError()));
+            StringBuilder text = new StringBuilder(64);
+            ErrHandling.GetErrorMessage(4, text);
+            Assert.Equal("buffer overrun", text.ToString());
             ErrHandling.ClearLastError();
             Assert.Equal(0u, ErrHandling.GetLastError());
         }

@@ -112,7 +112,11 @@ namespace ET7H24_AI_Continue_Mode
                 Console.WriteLine("---------------------------------------------------------");
                 Console.WriteLine("Start AI scan!");
   
-                HSIO.HS_StartAIScan(hDevice);
+                if (!HSIO.HS_StartAIScan(hDevice))
+                {
+                    Console.WriteLine("Error code 0x" + ErrHandling.GetLastError().ToString("x8"));
+                    bFinish = true;
+                }
 
                 while (bFinish == false)
                 {
@@ -156,8 +160,8 @@ namespace ET7H24_AI_Continue_Mode
                     }//if
                 }
 
-                // Reached after either a Q press or an overrun, so the handle is released on both
-                // paths.
+                // Reached after a Q press, an overrun or a failed start, so the handle is released
+                // on every path.
                 Sys.HS_Device_Release(hDevice);
 
                 Console.WriteLine("\nTotal reads : " + total_read);

@@ -86,10 +86,10 @@ namespace ET7H24_Encoder
                             Console.WriteLine("[1] DIR/PLS");
                             Console.WriteLine("[2] A/B Phase");
 
-                            // int.Parse throws on empty or non-numeric input, which ends the
-                            // program without releasing the device. No range check is made, so any
-                            // integer is passed on as the mode.
-                            InputMode = int.Parse(Console.ReadLine());
+                            // An empty or non-numeric line keeps the mode as it was. No range check
+                            // is made, so any integer is passed on as the mode.
+                            if (int.TryParse(Console.ReadLine(), out int mode))
+                                InputMode = mode;
                             break;
                         case ConsoleKey.D2:
                         case ConsoleKey.NumPad2:
@@ -103,7 +103,8 @@ namespace ET7H24_Encoder
                             Console.WriteLine("[6] 120 KHz");
                             Console.WriteLine("[7] 60  KHz");
                             Console.WriteLine("[8] 60  KHz");
-                            LpfMode = int.Parse(Console.ReadLine());
+                            if (int.TryParse(Console.ReadLine(), out int lpf))
+                                LpfMode = lpf;
                             break;
                         case ConsoleKey.D3:
                         case ConsoleKey.NumPad3:
@@ -112,7 +113,8 @@ namespace ET7H24_Encoder
                             Console.WriteLine("[1] A enable  , B disable");
                             Console.WriteLine("[2] A disable , B enable");
                             Console.WriteLine("[3] A enable  , B enable");
-                            XorMode = int.Parse(Console.ReadLine());
+                            if (int.TryParse(Console.ReadLine(), out int xor))
+                                XorMode = xor;
                             break;
                         case ConsoleKey.D9:
                         case ConsoleKey.NumPad9:

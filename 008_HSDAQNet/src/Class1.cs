@@ -144,12 +144,9 @@ namespace HSDAQNet
             {
                 if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
                     Console.WriteLine("OSPlatform=" + OSPlatform.Linux.ToString());
-                else
-                    throw new Exception("Unsupported OSPlatform, can't locate sapnwrfc library.");
+                throw new Exception("Unsupported OSPlatform, can't locate sapnwrfc library.");
             }
 
-            // On Linux with an architecture not listed above, Path and DllNames are still unset
-            // when this returns.
             return platformDlls;
         }
     }
@@ -169,10 +166,11 @@ namespace HSDAQNet
         private const string nativedllname = "hsdaq";
 
         /// <summary>
-        /// This public overload shares the native entry point with GetErrorMessageNative.
+        /// This public overload shares the native entry point with GetErrorMessageNative; the
+        /// caller's StringBuilder capacity sets the size of the buffer the driver writes into.
         /// </summary>
         [DllImport(nativedllname, EntryPoint = "HS_GetErrorMessage")]
-        public static extern void GetErrorMessage(uint dwMessageID, string lpBuffer);
+        public static extern void GetErrorMessage(uint dwMessageID, StringBuilder lpBuffer);
 
         /// <summary>
         /// The StringBuilder's capacity sets the size of the buffer the driver writes into.
