@@ -528,11 +528,9 @@ namespace HSDAQNet
         /// </summary>
         public static bool GetBit(int value, int index)
         {
-            int tempvalue;
             // C# uses only the low five bits of an int shift count. So index 32 tests bit 0, and a
             // negative index also wraps into the range 0 to 31.
-            tempvalue = value & (1 << index);
-            if (tempvalue == 0)
+            if ((value & (1 << index)) == 0)
                 return false;
             else
                 return true;
