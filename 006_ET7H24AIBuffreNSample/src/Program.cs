@@ -91,9 +91,9 @@ namespace ET7H24_AI_Buffre_N_Sample
 
                     HSIO.HS_GetAIBufferStatus(deviceHandle, ref ScanStatus, ref AvailableScanCount);
 
-                    // Bit 32 of the status flags a scan error; the error is reported and the scan
-                    // stopped before any buffered data is read.
-                    if ((ScanStatus & 32) == 32)
+                    // The overrun bit of the status flags a scan error; the error is reported and the
+                    // scan stopped before any buffered data is read.
+                    if ((ScanStatus & (ushort)MASK_BUFFER_STATUS.AI_BUFFER_OVERRUN) == (ushort)MASK_BUFFER_STATUS.AI_BUFFER_OVERRUN)
                     {
                         Console.WriteLine("Error code 0x" + ErrHandling.GetLastError().ToString("x8"));
 
