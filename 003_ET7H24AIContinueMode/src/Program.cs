@@ -75,8 +75,8 @@ namespace ET7H24_AI_Continue_Mode
                 short   nChanex = (short)AI_CH.CH_4;
                 short   nGainex = (short)AI_GAIN.X1;
                 short   nModeex = 0;
-                short   nCjctex = 0;
-                short   nCupdex = 0;
+                short   nDataTransMethod = 0;
+                short   nAutoRun = 0;
                 int     nSampleRate = 30000;
                 // A target count of zero is passed with the continuous-mode settings; the loop
                 // runs until Q or an overrun.
@@ -89,8 +89,8 @@ namespace ET7H24_AI_Continue_Mode
                     nModeex,
                     nSampleRate,
                     ulTargetCount,
-                    nCjctex,
-                    nCupdex);
+                    nDataTransMethod,
+                    nAutoRun);
 
                 // Reading the parameters back prints the values the module holds, which can differ
                 // from the ones requested.
@@ -101,8 +101,8 @@ namespace ET7H24_AI_Continue_Mode
                     ref nModeex,
                     ref nSampleRate,
                     ref ulTargetCount,
-                    ref nCjctex,
-                    ref nCupdex);
+                    ref nDataTransMethod,
+                    ref nAutoRun);
 
                 Console.WriteLine("Channel    : " + nChanex);
                 Console.WriteLine("Gain       : " + nGainex);
@@ -121,29 +121,29 @@ namespace ET7H24_AI_Continue_Mode
                 while (bFinish == false)
                 {
 
-                    ushort avaiblesamples = 0;
-                    uint bufsize = 0;
+                    ushort bufferStatus = 0;
+                    uint availableSamples = 0;
 
                     // get buffer status
 
-                   HSIO.HS_GetAIBufferStatus(hDevice, ref avaiblesamples, ref bufsize);
+                   HSIO.HS_GetAIBufferStatus(hDevice, ref bufferStatus, ref availableSamples);
                     
-                    // The overrun flag shares the value returned as the available-sample count, so
-                    // it is tested by mask before any read; on overrun the scan is stopped and the
-                    // loop exits without reading.
-                    if((avaiblesamples & (ushort)MASK_BUFFER_STATUS.AI_BUFFER_OVERRUN) == (ushort)MASK_BUFFER_STATUS.AI_BUFFER_OVERRUN)
+                    // The overrun flag is one bit of the status word, so it is tested by mask
+                    // before any read; on overrun the scan is stopped and the loop exits without
+                    // reading.
+                    if((bufferStatus & (ushort)MASK_BUFFER_STATUS.AI_BUFFER_OVERRUN) == (ushort)MASK_BUFFER_STATUS.AI_BUFFER_OVERRUN)
                     {
                         Console.WriteLine("Error code 0x" + ErrHandling.GetLastError().ToString("x8"));
                         HSIO.HS_StopAIScan(hDevice);
                         break;
                     }
 
-                    // A fresh buffer is sized from the reported buffer size on every pass; a size
-                    // of zero gives an empty array.
-                    float[]  dblARec = new float[bufsize];
+                    // A fresh buffer is sized from the reported sample count on every pass; a
+                    // count of zero gives an empty array.
+                    float[]  dblARec = new float[availableSamples];
                     // The running total is a uint and wraps back to zero if a long scan exceeds
                     // its range.
-                    total_read += HSIO.HS_GetAIBuffer(hDevice, dblARec, bufsize);
+                    total_read += HSIO.HS_GetAIBuffer(hDevice, dblARec, availableSamples);
                     // The carriage return rewrites the count in place on one console line.
                     Console.Write(total_read.ToString() + "\r");
 
