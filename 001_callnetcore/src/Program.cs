@@ -30,18 +30,17 @@ namespace callnetcore
             Int16 chIndex = 8;
             UInt32 syncmode = 0;
             Int16 gainIndex = 0;
-            UInt32 targetCnt = 0;
-            UInt16 ret = 0;
-            UInt32 ret1 = 0;
+            UInt16 bufferStatus = 0;
+            UInt32 dataCount = 0;
             Int16 trigMode = 0;
-            UInt32 sampleRate = 10000;
-            int sampleRate1 = 35000;
+            UInt32 targetCnt = 10000;
+            int sampleRate = 35000;
             UInt32 readBuffer = 0;
             // Sized for 10000 samples times 8 channels times 2, i.e. 160000 floats, so a read of
-            // sampleRate values always fits.
-            float[] pgDatabuf = new float[sampleRate * 8 * 2];
-            Int16 retry = 0;
-            Int16 readretry = 0;
+            // targetCnt values always fits.
+            float[] pgDatabuf = new float[targetCnt * 8 * 2];
+            Int16 dataTransMethod = 0;
+            Int16 autoRun = 0;
             int time1 = 0;
       
             while (!ex)
@@ -66,14 +65,11 @@ namespace callnetcore
             Console.WriteLine("HSDAQ SDK Ver= " + Sys.GetSDKVersion().ToString());
             Console.WriteLine("ET7H16 Firmware Ver= " + Sys.GetFirmwareVersion(hDevice).ToString());
 
-            // In this call sampleRate1 (35000) is passed in the rate position and sampleRate
-            // (10000) in the count position, so sampleRate acts as the target sample count from
-            // here on.
-            b = HSIO.HS_SetAIScanParam(hDevice, chIndex, gainIndex, trigMode, sampleRate1, sampleRate, retry, readretry);
+            b = HSIO.HS_SetAIScanParam(hDevice, chIndex, gainIndex, trigMode, sampleRate, targetCnt, dataTransMethod, autoRun);
             // Reads the settings back by ref, so the printed values are what the device holds, not
             // the locals as first set.
-            HSIO.HS_GetAIScanParam(hDevice, ref chIndex, ref gainIndex, ref trigMode, ref sampleRate1, ref sampleRate, ref retry, ref readretry);
-            Console.WriteLine("Ch=" + chIndex + ",Gain=" + gainIndex + ",TrigMode=" + trigMode + ",sampleRate=" + sampleRate1 + ",targetCnt=" + sampleRate);
+            HSIO.HS_GetAIScanParam(hDevice, ref chIndex, ref gainIndex, ref trigMode, ref sampleRate, ref targetCnt, ref dataTransMethod, ref autoRun);
+            Console.WriteLine("Ch=" + chIndex + ",Gain=" + gainIndex + ",TrigMode=" + trigMode + ",sampleRate=" + sampleRate + ",targetCnt=" + targetCnt);
             for (int i = 0; i < 8; i++)
             {
                 Config.HS_ReadGainOffset(hDevice, i, gainIndex, ref slope, ref offset);
@@ -105,7 +101,7 @@ namespace callnetcore
                 // count passes the target without equalling it, the loop keeps spinning.
                 while (!quit && b)
                 {
-                    b = HSIO.HS_GetAIBufferStatus(hDevice, ref ret, ref ret1);
+                    b = HSIO.HS_GetAIBufferStatus(hDevice, ref bufferStatus, ref dataCount);
                     if (!b)
                     {
                         Console.WriteLine("Error code3 0x" + ErrHandling.GetLastError().ToString("x8"));
@@ -113,17 +109,17 @@ namespace callnetcore
                     else
                     {
                         // Status values above 2 end the capture.
-                        if (ret > 2)
+                        if (bufferStatus > 2)
                         {
-                            Console.WriteLine("BufferStatus Error<" + ret.ToString() + ">," + ret1.ToString());
+                            Console.WriteLine("BufferStatus Error<" + bufferStatus.ToString() + ">," + dataCount.ToString());
                             break;
                         }
                     }
-                    if (ret1 == sampleRate)
+                    if (dataCount == targetCnt)
                     {
-                        readBuffer = HSIO.HS_GetAIBuffer(hDevice, pgDatabuf, sampleRate);
+                        readBuffer = HSIO.HS_GetAIBuffer(hDevice, pgDatabuf, targetCnt);
 
-                        if (readBuffer == sampleRate)
+                        if (readBuffer == targetCnt)
                         {
                             quit = true;
                         }
