@@ -37,8 +37,8 @@ namespace callnetcore
             int param_sampleRate = 1000;            // for all active channel 
             UInt32 param_targetCnt = 0;
             short param_startTrig = 0;
-            short param_stopTrig = 0;
-            short param_reserved = 0;
+            short param_dataTransMethod = 0;
+            short param_autoRun = 0;
 
 
             /*
@@ -74,10 +74,10 @@ namespace callnetcore
             Console.WriteLine("ET7H16 Firmware Ver= " + HSDAQNet.Sys.GetFirmwareVersion(dtptr).ToString());
 
             // Set the parameter on device.
-            b = HSDAQNet.HSIO.HS_SetAIScanParam(dtptr, param_ch, param_gain, param_startTrig, param_sampleRate, param_targetCnt, param_stopTrig, param_reserved);
+            b = HSDAQNet.HSIO.HS_SetAIScanParam(dtptr, param_ch, param_gain, param_startTrig, param_sampleRate, param_targetCnt, param_dataTransMethod, param_autoRun);
 
             // Get AI parameter
-            HSDAQNet.HSIO.HS_GetAIScanParam(dtptr, ref param_ch, ref param_gain, ref param_startTrig, ref param_sampleRate, ref param_targetCnt, ref param_stopTrig, ref param_reserved);
+            HSDAQNet.HSIO.HS_GetAIScanParam(dtptr, ref param_ch, ref param_gain, ref param_startTrig, ref param_sampleRate, ref param_targetCnt, ref param_dataTransMethod, ref param_autoRun);
             Console.WriteLine("Ch=" + param_ch.ToString() + ",Gain=" + param_gain.ToString() + ",TrigMode=" + param_startTrig.ToString() + ",sampleRate=" + param_sampleRate.ToString() + ",targetCnt=" + param_targetCnt.ToString());
 
             for (int i = 0; i < 8; i++)

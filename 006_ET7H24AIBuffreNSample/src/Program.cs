@@ -58,16 +58,16 @@ namespace ET7H24_AI_Buffre_N_Sample
                 Int16 Channel = 4;
                 Int16 Gain = 0;
                 Int16 Mode = 0;
-                Int16 SingleEnded = 0;
-                Int16 Reserved = 0;
+                Int16 DataTransMethod = 0;
+                Int16 AutoRun = 0;
                 Int32 SampleRate = 80000;
                 uint ReadCnt = 40;
 
                 // set ai scan paramater
-                HSIO.HS_SetAIScanParam(deviceHandle, Channel, Gain, Mode, SampleRate, ReadCnt, SingleEnded, Reserved);
+                HSIO.HS_SetAIScanParam(deviceHandle, Channel, Gain, Mode, SampleRate, ReadCnt, DataTransMethod, AutoRun);
 
                 // get ai scan paramater
-                HSIO.HS_GetAIScanParam(deviceHandle, ref Channel, ref Gain, ref Mode, ref SampleRate, ref ReadCnt, ref SingleEnded, ref Reserved);
+                HSIO.HS_GetAIScanParam(deviceHandle, ref Channel, ref Gain, ref Mode, ref SampleRate, ref ReadCnt, ref DataTransMethod, ref AutoRun);
 
                 // These echo the values read back from the device, not the ones requested.
                 Console.WriteLine("Channel    : " + Channel.ToString());
