@@ -80,10 +80,10 @@ namespace ET7H24_AI_Trigger
 
             short channel = 4;
             short aiGainCode = 0;           //Gain code : 0 => 0~5 V
-            short aiGainMode = 6;
-            short aiGainCali = 0;           //default 0
-            short aiOptions = 0;            //don't use external clock source
-            int aiConvSettlingTime = 20000;
+            short aiTriggerMode = 6;
+            short aiDataTransMethod = 0;    //default 0
+            short aiAutoRun = 0;            //don't use external clock source
+            int aiSampleRate = 20000;
             int trigger_Number = 2;
             uint targetCount = 4000;
             uint offsetCount = 0;
@@ -100,18 +100,18 @@ namespace ET7H24_AI_Trigger
             #endregion
 
             //Setting analog input coufiguration
-            HSIO.HS_SetAIScanParam(m_hDevice, channel, aiGainCode, aiGainMode, aiConvSettlingTime, targetCount, aiGainCali, aiOptions);
+            HSIO.HS_SetAIScanParam(m_hDevice, channel, aiGainCode, aiTriggerMode, aiSampleRate, targetCount, aiDataTransMethod, aiAutoRun);
 
             Thread.Sleep(10);
             // Reads the settings back from the device, so the trigger setup and the printout below
             // use the values the device actually accepted, not the requested ones.
-            HSIO.HS_GetAIScanParam(m_hDevice, ref channel, ref aiGainCode, ref aiGainMode, ref aiConvSettlingTime, ref targetCount, ref aiGainCali, ref aiOptions);
+            HSIO.HS_GetAIScanParam(m_hDevice, ref channel, ref aiGainCode, ref aiTriggerMode, ref aiSampleRate, ref targetCount, ref aiDataTransMethod, ref aiAutoRun);
 
             m_bStatus = HSIO.HS_SetAIAnalogTriggerParam(m_hDevice, trigger_Number, triggerlevelType, triggerlevel, HYlevel, channel, offsetCount, templevelCount, 0);
             Console.WriteLine("Channel    : " + channel.ToString());
             Console.WriteLine("Gain       : " + aiGainCode.ToString());
-            Console.WriteLine("Mode       : " + aiGainMode.ToString());
-            Console.WriteLine("Samplerate : " + aiConvSettlingTime.ToString());
+            Console.WriteLine("Mode       : " + aiTriggerMode.ToString());
+            Console.WriteLine("Samplerate : " + aiSampleRate.ToString());
             Console.WriteLine("targetcnt  : " + targetCount.ToString());
             Console.WriteLine("---------------------------------------------------------");
             #region Start scan
