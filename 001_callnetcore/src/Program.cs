@@ -28,7 +28,6 @@ namespace callnetcore
             Int16[] offsetList = new Int16[8];
 
             Int16 chIndex = 8;
-            UInt32 syncmode = 0;
             Int16 gainIndex = 0;
             UInt16 bufferStatus = 0;
             UInt32 dataCount = 0;
