@@ -40,7 +40,6 @@ namespace callnetcore
             float[] pgDatabuf = new float[targetCnt * 8 * 2];
             Int16 dataTransMethod = 0;
             Int16 autoRun = 0;
-            int time1 = 0;
       
             while (!ex)
             {
@@ -93,7 +92,6 @@ namespace callnetcore
                 else
                 {
                     Console.WriteLine("Start capturing data by pressing any key other than 'Q', then press 'Q' to stop capturing data");
-                    time1 = Environment.TickCount;
                 }
 
                 // Polls with no delay until the buffer reports exactly the target count; if the

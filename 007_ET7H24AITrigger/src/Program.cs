@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Text.RegularExpressions;
 using System.Threading;
 using HSDAQNet;
@@ -96,7 +95,6 @@ namespace ET7H24_AI_Trigger
             // aiData is sized from the requested targetCount. If the read-back value comes back
             // larger, HS_GetAIBuffer is still asked for targetCount samples.
             float[] aiData = new float[targetCount];
-            string source = Directory.GetCurrentDirectory();
             #endregion
 
             //Setting analog input coufiguration
