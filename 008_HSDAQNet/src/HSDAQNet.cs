@@ -166,17 +166,10 @@ namespace HSDAQNet
         private const string nativedllname = "hsdaq";
 
         /// <summary>
-        /// This public overload shares the native entry point with GetErrorMessageNative; the
-        /// caller's StringBuilder capacity sets the size of the buffer the driver writes into.
-        /// </summary>
-        [DllImport(nativedllname, EntryPoint = "HS_GetErrorMessage")]
-        public static extern void GetErrorMessage(uint dwMessageID, StringBuilder lpBuffer);
-
-        /// <summary>
         /// The StringBuilder's capacity sets the size of the buffer the driver writes into.
         /// </summary>
         [DllImport(nativedllname, EntryPoint = "HS_GetErrorMessage")]
-        private static extern void GetErrorMessageNative(uint dwMessageID, StringBuilder lpBuffer);
+        public static extern void GetErrorMessage(uint dwMessageID, StringBuilder lpBuffer);
 
         /// <summary>
         /// The driver keeps its own last-error value. It is read and cleared through these calls,
@@ -271,7 +264,7 @@ namespace HSDAQNet
             StringBuilder lpBuffer = new StringBuilder(512);
 
             //call native function
-            GetErrorMessageNative(dwMessageID, lpBuffer);
+            GetErrorMessage(dwMessageID, lpBuffer);
             //pick str
             string[] str = lpBuffer.ToString().Split('\0');
 
