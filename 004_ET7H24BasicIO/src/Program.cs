@@ -15,7 +15,7 @@ namespace ET7H24_Basic_IO
         static void Main(string[] args)
         {
             bool isIP = false;
-            bool repeat = false;
+            bool ipEntered = false;
             string IP = "";
             UInt64 diValue = 0, doValue = 0;
             IntPtr device = IntPtr.Zero;
@@ -24,7 +24,7 @@ namespace ET7H24_Basic_IO
             Console.WriteLine("ET-7H24 has 3 DI channel , 4 DO channel , 2 AO channel");
             // The loop never exits until the input passes IsIP, so the module is only contacted
             // with a well-formed dotted-quad address.
-            while (!repeat)
+            while (!ipEntered)
             {
                 Console.WriteLine("Please Enter IP!!");
                 IP = Console.ReadLine();
@@ -35,12 +35,11 @@ namespace ET7H24_Basic_IO
                 }
                 else
                 {
-                    repeat = true;
+                    ipEntered = true;
                     //Sleep for 0.1s to create UDP/TCP connection
                     Thread.Sleep(100);
                 }
             }
-            repeat = false;
 
             device = Sys.HS_Device_Create(IP);
             // A zero handle means no module was opened, so the program exits before any I/O call
