@@ -29,7 +29,7 @@ namespace ET7H24_AI_Trigger
         {
             #region variable declaration
 
-            bool isLoop = false;
+            bool isDone = false;
             bool m_bStatus;
             string DAQip = "";
             IntPtr m_hDevice = IntPtr.Zero;
@@ -41,7 +41,7 @@ namespace ET7H24_AI_Trigger
             Console.WriteLine("ET-7H24 has 4 AI channel");
             #region Input IP Address
 
-            while (false == isLoop)
+            while (false == isDone)
             {
                 Console.WriteLine("Please Enter IP!!");
                 DAQip = Console.ReadLine();
@@ -50,13 +50,13 @@ namespace ET7H24_AI_Trigger
                     Console.WriteLine("Please enter the correct IP");
                 else
                 {
-                    isLoop = true;
+                    isDone = true;
                     Thread.Sleep(100);
                 }
             }
 
             // Resets the flag so the same variable can control the scan loop below.
-            isLoop = false;
+            isDone = false;
 
             #endregion
 
@@ -117,7 +117,7 @@ namespace ET7H24_AI_Trigger
             Console.WriteLine("Start!");
             HSIO.HS_StartAIScan(m_hDevice);
 
-            while (false == isLoop)
+            while (false == isDone)
             {
                 // Polls without any sleep, so this loop keeps one core busy until the buffer is
                 // ready or an overrun occurs.
@@ -141,7 +141,7 @@ namespace ET7H24_AI_Trigger
                 {
                     HSIO.HS_GetAIBuffer(m_hDevice, aiData, targetCount);
                     HSIO.HS_StopAIScan(m_hDevice);
-                    isLoop = true;
+                    isDone = true;
                 }
             }
             #endregion
